@@ -82,7 +82,12 @@ namespace Magnet.Analytics.GoogleAnalytics4.Tracker
 
         public void StartTracking()
         {
-            IsTracking = false;
+            IsTracking = true;
+            SendStartEvent();
+            while (_analyticsClientEvents.Count > 0)
+            {
+                _tracker.SendEvent(_analyticsClientEvents.Dequeue());
+            }
         }
 
         public void StopTracking()
