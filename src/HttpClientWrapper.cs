@@ -12,6 +12,9 @@ namespace Magnet.Analytics.GoogleAnalytics4.Tracker
     internal class HttpClientWrapper : IHttpClientWrapper
     {
         private readonly HttpClient _httpClient;
+        // GA4_COLLECT_HOST, e.g. http://127.0.0.1:5080, sends every request to that host instead,
+        // keeping its path and query.
+        private readonly string _collectHost = Environment.GetEnvironmentVariable("GA4_COLLECT_HOST");
 
         public HttpClientWrapper()
         {
@@ -22,6 +25,10 @@ namespace Magnet.Analytics.GoogleAnalytics4.Tracker
 
         public Task<HttpResponseMessage> SendAsync(HttpRequestMessage request)
         {
+            if (!string.IsNullOrEmpty(_collectHost))
+            {
+                request.RequestUri = new Uri(new Uri(_collectHost), request.RequestUri.PathAndQuery);
+            }
             return _httpClient.SendAsync(request);
         }
 
