@@ -46,7 +46,7 @@ namespace Magnet.Analytics.GoogleAnalytics4.Tracker.Events
             var builder = new StringBuilder();
             foreach (var ev in Events)
             {
-                builder.Append("en=" + ev.Name + "&");
+                builder.Append("en=" + ev.Name);
                 foreach (KeyValuePair<string, string> entry in ev.Params)
                 {
                     // UrlEncode turns spaces into '+' and returns null for a null value, which
