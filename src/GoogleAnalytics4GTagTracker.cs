@@ -1,6 +1,5 @@
 using System;
 using System.Net.Http;
-using System.Web;
 using Magnet.Analytics.GoogleAnalytics4.Tracker.AppConfiguration;
 using Magnet.Analytics.GoogleAnalytics4.Tracker.Events;
 using Magnet.Utilities.Threading;

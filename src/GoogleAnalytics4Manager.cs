@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Magnet.Analytics.Activities;
-using Magnet.Analytics.GoogleAnalytics4.Tracker.AppConfiguration;
 using Magnet.Analytics.GoogleAnalytics4.Tracker.Events;
 using Magnet.Analytics.Statistics;
-using Magnet.Contracts;
-using Magnet.Utilities.Threading;
 
 namespace Magnet.Analytics.GoogleAnalytics4.Tracker
 {

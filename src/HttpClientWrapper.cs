@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Magnet.Utilities.Strings;
 
 namespace Magnet.Analytics.GoogleAnalytics4.Tracker
 {

@@ -1,5 +1,3 @@
-using Magnet.Analytics.GoogleAnalytics4.Tracker;
-
 namespace Magnet.Analytics.GoogleAnalytics4.Tracker
 {
     public interface IGoogleAnalytics4ManagerFactory
