@@ -30,10 +30,10 @@ namespace Magnet.Analytics.GoogleAnalytics4.Tracker
         {
             // DateTime.UtcNow.Ticks counts 100 ns units, so two sends in the same tick share the
             // last query value.
-            string qParams = string.Format(G_URL, _config.MeasurementId, clientEvent.ClientId, clientEvent.SessionId, DateTime.UtcNow.Ticks);
+            string url = string.Format(G_URL, _config.MeasurementId, clientEvent.ClientId, clientEvent.SessionId, DateTime.UtcNow.Ticks);
             string body = clientEvent.ToGTagContent();
 
-            var httpMessage = new HttpRequestMessage(HttpMethod.Post, qParams)
+            var httpMessage = new HttpRequestMessage(HttpMethod.Post, url)
             {
                 Content = new StringContent(body)
             };
