@@ -95,9 +95,7 @@ namespace Magnet.Analytics.GoogleAnalytics4.Tracker
         private void SendStartEvent()
         {
             // The activity label is fixed here rather than taken from the product version.
-            var appVersion = "Release";
-
-            var activity = new Activity("Start", "ApplicationLifecycle", appVersion);
+            var activity = new Activity("Start", "ApplicationLifecycle", "Release");
             var statistics = new Statistics.Statistics();
 
             var clientEvent = _analyticsClientEventFactory.Create(activity, statistics, ProductMode);

@@ -146,8 +146,8 @@ namespace Magnet.Analytics.GoogleAnalytics4.Tracker.Events
             // Any incoming key that sanitizes to one of these names also makes Add throw.
             addedParams.Add(APPLICATION_NAME, _productName);
             addedParams.Add(APPLICATION_VERSION, _productVersion);
-            addedParams.Add(CLIENT_ID, _clientId.ToString());
-            addedParams.Add(CREATED_AT, createdAt.ToString("o") ?? "");
+            addedParams.Add(CLIENT_ID, _clientId);
+            addedParams.Add(CREATED_AT, createdAt.ToString("o"));
             // Culture name is lower-cased, e.g. "en-US" becomes "en-us"; the invariant culture
             // gives an empty value.
             addedParams.Add(LANGUAGE, System.Globalization.CultureInfo.CurrentUICulture.Name.ToLowerInvariant());
